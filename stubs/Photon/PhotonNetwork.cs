@@ -1,0 +1,215 @@
+// Stand-in for Photon PUN and the Photon cloud, in process: the connection, the rooms of the
+// cloud and the message queue whose callbacks and RPCs arrive on later frames, in the order sent.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Photon.Realtime;
+using UnityEngine;
+
+namespace Photon.Pun
+{
+    public class AppSettings
+    {
+        public bool UseNameServer;
+        public string AppIdRealtime;
+        public string Server;
+    }
+
+    public class ServerSettings
+    {
+        public AppSettings AppSettings = new AppSettings();
+    }
+
+    public static class PhotonNetwork
+    {
+        internal static readonly List<Room> CloudRooms = new List<Room>();
+        static readonly Queue<Action> messages = new Queue<Action>();
+        static readonly List<object> targets = new List<object>();
+        static GameObject handler;
+        internal static bool RejoinAllowed = true;
+        static Room lastRoom;
+
+        public static ServerSettings PhotonServerSettings { get; private set; } = new ServerSettings();
+        public static string GameVersion { get; set; }
+        public static Player LocalPlayer { get; private set; } = new Player();
+        public static Room CurrentRoom { get; private set; }
+        public static bool IsConnected { get; private set; }
+        public static bool IsConnectedAndReady { get { return IsConnected; } }
+        public static bool IsMessageQueueRunning { get; set; } = true;
+
+        internal static void Reset()
+        {
+            CloudRooms.Clear(); messages.Clear(); targets.Clear();
+            PhotonServerSettings = new ServerSettings();
+            LocalPlayer = new Player();
+            CurrentRoom = lastRoom = null;
+            IsConnected = false;
+            IsMessageQueueRunning = RejoinAllowed = true;
+        }
+
+        /// <summary>Queues a callback for every callback target and PhotonView, run on a later frame.</summary>
+        internal static void Send(Action<object> callback)
+        {
+            Post(() =>
+            {
+                foreach (var t in targets.ToList()) callback(t);
+            });
+        }
+
+        internal static void Post(Action message)
+        {
+            if (!handler) handler = new GameObject("PhotonMono", typeof(PhotonHandler));
+            UnityEngine.Object.DontDestroyOnLoad(handler);
+            messages.Enqueue(message);
+        }
+
+        internal static void Dispatch()
+        {
+            int count = messages.Count;
+            while (IsMessageQueueRunning && count-- > 0)
+            {
+                try { messages.Dequeue()(); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+        }
+
+        public static void AddCallbackTarget(object target) { if (!targets.Contains(target)) targets.Add(target); }
+        public static void RemoveCallbackTarget(object target) { targets.Remove(target); }
+
+        public static bool ConnectUsingSettings()
+        {
+            if (IsConnected) return false;
+            Debug.Log("PUN connecting to " + PhotonServerSettings.AppSettings.Server + ", version " + GameVersion);
+            Post(() =>
+            {
+                IsConnected = true;
+                foreach (var t in targets.OfType<IConnectionCallbacks>().ToList()) t.OnConnected();
+                foreach (var t in targets.OfType<IConnectionCallbacks>().ToList()) t.OnConnectedToMaster();
+            });
+            return true;
+        }
+
+        public static void Disconnect()
+        {
+            if (!IsConnected) return;
+            if (CurrentRoom != null) CurrentRoom.Remove(LocalPlayer);
+            CurrentRoom = null;
+            Lose(DisconnectCause.DisconnectByClientLogic);
+        }
+
+        internal static void Lose(DisconnectCause cause)
+        {
+            IsConnected = false;
+            if (CurrentRoom != null) lastRoom = CurrentRoom;
+            CurrentRoom = null;
+            Send(t => (t as IConnectionCallbacks)?.OnDisconnected(cause));
+        }
+
+        public static bool Reconnect() { return !IsConnected && ConnectUsingSettings(); }
+
+        public static bool ReconnectAndRejoin()
+        {
+            if (IsConnected || !RejoinAllowed || lastRoom == null || !CloudRooms.Contains(lastRoom)) return false;
+            IsConnected = true;
+            Rejoin();
+            return true;
+        }
+
+        public static bool RejoinRoom(string roomName)
+        {
+            if (!IsConnected || !RejoinAllowed || lastRoom == null || lastRoom.Name != roomName) return false;
+            Rejoin();
+            return true;
+        }
+
+        static void Rejoin()
+        {
+            LocalPlayer.HasRejoined = true;
+            var room = lastRoom;
+            Post(() =>
+            {
+                room.Add(LocalPlayer);
+                CurrentRoom = room;
+                foreach (var t in targets.OfType<IConnectionCallbacks>().ToList()) t.OnConnected();
+                foreach (var t in targets.OfType<IMatchmakingCallbacks>().ToList()) t.OnJoinedRoom();
+            });
+        }
+
+        public static bool CreateRoom(string roomName, RoomOptions roomOptions)
+        {
+            if (!IsConnected || CurrentRoom != null) return false;
+            if (CloudRooms.Any(r => r.Name == roomName))
+            {
+                Send(t => (t as IMatchmakingCallbacks)?.OnCreateRoomFailed(32766, "A game with the specified id already exist."));
+                return true;
+            }
+            Enter(NewRoom(roomName, roomOptions), true);
+            return true;
+        }
+
+        internal static Room NewRoom(string roomName, RoomOptions options)
+        {
+            var room = new Room { Name = roomName, MaxPlayers = options.MaxPlayers, IsVisible = options.IsVisible, IsOpen = options.IsOpen };
+            CloudRooms.Add(room);
+            return room;
+        }
+
+        static void Enter(Room room, bool created)
+        {
+            LocalPlayer.HasRejoined = false;
+            room.Add(LocalPlayer);
+            CurrentRoom = room;
+            Send(t =>
+            {
+                if (created) (t as IMatchmakingCallbacks)?.OnCreatedRoom();
+                (t as IMatchmakingCallbacks)?.OnJoinedRoom();
+            });
+        }
+
+        public static bool JoinRoom(string roomName)
+        {
+            if (!IsConnected || CurrentRoom != null) return false;
+            var room = CloudRooms.FirstOrDefault(r => r.Name == roomName);
+            string error = room == null ? "Game does not exist" : !room.IsOpen ? "Game closed" : room.PlayerCount >= room.MaxPlayers ? "Game full" : null;
+            if (error != null)
+                Send(t => (t as IMatchmakingCallbacks)?.OnJoinRoomFailed(room == null ? (short)32758 : (short)32764, error));
+            else
+                Enter(room, false);
+            return true;
+        }
+
+        public static bool JoinRandomOrCreateRoom(ExitGames.Client.Photon.Hashtable expectedCustomRoomProperties = null, byte expectedMaxPlayers = 0,
+            MatchmakingMode matchingType = MatchmakingMode.FillRoom, TypedLobby typedLobby = null, string sqlLobbyFilter = null,
+            string roomName = null, RoomOptions roomOptions = null, string[] expectedUsers = null)
+        {
+            if (!IsConnected || CurrentRoom != null) return false;
+            roomOptions = roomOptions ?? new RoomOptions();
+            var room = CloudRooms.FirstOrDefault(r => r.IsOpen && r.IsVisible && r.MaxPlayers == roomOptions.MaxPlayers && r.PlayerCount < r.MaxPlayers);
+            if (room != null) Enter(room, false);
+            else Enter(NewRoom(roomName ?? Guid.NewGuid().ToString("N"), roomOptions), true);
+            return true;
+        }
+
+        public static bool LeaveRoom(bool becomeInactive = true)
+        {
+            if (CurrentRoom == null) return false;
+            var room = CurrentRoom;
+            room.Remove(LocalPlayer);
+            if (room.PlayerCount == 0) CloudRooms.Remove(room);
+            CurrentRoom = lastRoom = null;
+            Send(t => (t as IMatchmakingCallbacks)?.OnLeftRoom());
+            return true;
+        }
+
+        internal static void RunRpc(string methodName, object[] parameters)
+        {
+            foreach (var view in PhotonView.Views.ToList()) view.Run(methodName, parameters);
+        }
+    }
+
+    /// <summary>Runs PUN's message queue once a frame, as PUN's own handler object does.</summary>
+    public class PhotonHandler : MonoBehaviour
+    {
+        void Update() { PhotonNetwork.Dispatch(); }
+    }
+}
