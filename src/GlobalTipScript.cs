@@ -13,6 +13,7 @@ public class GlobalTipScript : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
+        GT = this;
     }
 
     // Update is called once per frame

@@ -372,8 +372,8 @@ public abstract class RemoteAdapter : MonoBehaviour
                     aliveplayer++;
             }
 
-            // Only exactly one player left ends the game. If nobody is left, the loop keeps going.
-            if (aliveplayer == 1)
+            // One player left ends the game, and so does nobody left.
+            if (aliveplayer <= 1)
             {
                 //find winner
                 for(int i=0; i < PlayerSoldierCount.Length; i++)
@@ -606,9 +606,9 @@ public abstract class RemoteAdapter : MonoBehaviour
 
 
         //check game finish
-        if (srcplayerid > 0 && PlayerSoldierCount[srcplayerid] == 0)
+        if (srcplayerid >= 0 && PlayerSoldierCount[srcplayerid] == 0)
             TriggerOnGameFinished(PlayerActOrder[srcplayerid], false);
-        if (targetplayerid > 0 && PlayerSoldierCount[targetplayerid] == 0)
+        if (targetplayerid >= 0 && PlayerSoldierCount[targetplayerid] == 0)
             TriggerOnGameFinished(PlayerActOrder[targetplayerid], false);
 
         //remove protectmask

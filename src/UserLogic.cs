@@ -7,7 +7,7 @@ public class UserLogic : MonoBehaviour
     private void Awake()
     {
         // Empty when no GUID has been stored yet.
-        UserID = PlayerPrefs.GetString("UserGUID", "");
+        UserID = PlayerPrefs.GetString("USERID", "");
     }
 
     // Start is called before the first frame update
