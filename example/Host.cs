@@ -95,7 +95,7 @@ namespace Example
         }
 
         /// <summary>Finds an object by path from a root; a number in the path is a child index.</summary>
-        static Transform Resolve(string path)
+        public static Transform Resolve(string path)
         {
             var parts = path.Trim('/').Split('/');
             var t = GameObject.Find("/" + parts[0])?.transform;
@@ -155,17 +155,23 @@ namespace Example
             var grids = logic == null ? null : logic.GameData.GetAllGrids();
             if (grids != null)
             {
-                sb.AppendLine("board (rank/owner, ?? hidden, .. empty):");
+                sb.AppendLine("board (rank/owner, ?? hidden, .. empty, * shielded):");
+                var rows = GameObject.Find("GridContainer").transform;
                 for (int r = 0; r < grids.Length / GameGlobal.ColCount; r++)
                 {
                     sb.Append(r).Append(' ');
                     for (int c = 0; c < GameGlobal.ColCount; c++)
                     {
                         var s = grids[r * GameGlobal.ColCount + c].soldier;
-                        sb.Append(s == null ? " .. " : !s.Exposed ? " ?? " : " " + s.SoldierType + "/" + s.Belong);
+                        var shield = rows.GetChild(r).GetChild(c).Find("ProtectMask").gameObject.activeSelf ? "*" : " ";
+                        sb.Append(s == null ? " .." : !s.Exposed ? " ??" : " " + s.SoldierType + "/" + s.Belong).Append(shield);
                     }
                     sb.AppendLine();
                 }
+                var scopes = GameObject.Find("RevealScopeSoldiers").transform;
+                for (int i = 0; i < scopes.childCount; i++)
+                    sb.Append("detector ").Append(scopes.GetChild(i).name).Append(": rank ")
+                        .AppendLine(scopes.GetChild(i).GetChild(0).GetComponent<SpriteRenderer>().sprite.name.Replace("Avatar", ""));
             }
             return sb.ToString().TrimEnd();
         }

@@ -9,17 +9,19 @@ namespace Tests
     /// </summary>
     public class Match
     {
-        public readonly RemoteAdapterLocal Remote;
+        public readonly RemoteAdapter Remote;
         public readonly List<string> Events = new List<string>();
         public readonly PlayerData Local;
+        readonly HashSet<int> placed = new HashSet<int>();
 
         public Match(int players)
         {
             Play.ResetGame();
             EngineHost.SceneBuilders["Rules"] = () => { };
             EngineHost.LoadFirstScene("Rules");
-            Remote = new GameObject("RemoteAdapter").AddComponent<RemoteAdapterLocal>();
-            Remote.CreateRoom(players);
+            var remote = new GameObject("RemoteAdapter").AddComponent<RemoteAdapterLocal>();
+            Remote = remote;
+            remote.CreateRoom(players);
             var room = Remote.GetCurrentRoom();
             Local = GameGlobal.LocalPlayer;
             Local.ToolType = new[] { 0, 1 };
@@ -28,6 +30,22 @@ namespace Tests
             room.TeamOwner = Local.SessionID;
             for (int i = 0; i < players - 1; i++)
                 room.Players.Add("AI_" + i, new PlayerData { SessionID = "AI_" + i, PlayerName = "AI_" + i });
+            Listen();
+            Random.InitState(7);
+            Remote.StartGame("1234", true);
+            Run(10.5f);
+        }
+
+        /// <summary>Watches the adapter of a game that the scenes run.</summary>
+        public Match(RemoteAdapter remote)
+        {
+            Remote = remote;
+            Local = GameGlobal.LocalPlayer;
+            Listen();
+        }
+
+        void Listen()
+        {
             Remote.OnRevealCharacter += (r, c, t, b) => Events.Add($"reveal {r} {c} {t} {b}");
             Remote.OnMoveCharacter += (sr, sc, tr, tc) => Events.Add($"move {sr} {sc} {tr} {tc}");
             Remote.OnUseProtectMask += (r, c, last, t, b) => Events.Add($"shield {r} {c} {last} {t} {b}");
@@ -36,10 +54,9 @@ namespace Tests
             Remote.OnNewRound += () => Events.Add("round");
             Remote.OnGameFinished += (sid, win) => Events.Add($"finished {sid} {win}");
             Remote.OnRetrieveHistory += (i, t, d) => Events.Add($"history {i} {t} {string.Join(",", d)}");
-            Random.InitState(7);
-            Remote.StartGame("1234", true);
-            Run(10.5f);
         }
+
+        public int LocalSlot { get { return System.Array.IndexOf(Order, Local.SessionID); } }
 
         public int[] Soldiers { get { return Play.Field<int[]>(Remote, "AllSoldiers"); } }
         public int[] Belong { get { return Play.Field<int[]>(Remote, "AllSoldierBelong"); } }
@@ -59,10 +76,11 @@ namespace Tests
         public void Place(int row, int col, int type, int owner, bool revealed = true)
         {
             int cell = row * 8 + col;
+            placed.Add(cell);
             var s = Soldiers;
             var b = Belong;
             for (int i = 0; i < s.Length; i++)
-                if (i != cell && s[i] == type && b[i] == owner && !Revealed[i])
+                if (!placed.Contains(i) && s[i] == type && b[i] == owner && !Revealed[i])
                 {
                     (s[i], s[cell]) = (s[cell], s[i]);
                     (b[i], b[cell]) = (b[cell], b[i]);
@@ -74,7 +92,7 @@ namespace Tests
         /// <summary>Passes the turn on until it is the given slot's.</summary>
         public void TurnOf(int slot)
         {
-            while (Act != slot)
+            while (Act != slot || Play.Field<bool>(Remote, "PlayerActDone"))
             {
                 Remote.SkipCurrentPlayer();
                 Run(1.1f);

@@ -64,7 +64,7 @@ namespace Tests
 
         public static GameObject Find(string path) { return GameObject.Find(path); }
 
-        public static string Text(string path) { return GameObject.Find(path).GetComponent<UnityEngine.UI.Text>().text; }
+        public static string Text(string path) { return Host.Resolve(path).GetComponent<UnityEngine.UI.Text>().text; }
 
         public static bool Active(string path) { return GameObject.Find(path) != null; }
     }
