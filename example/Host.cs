@@ -196,7 +196,8 @@ namespace Example
                 case "rpc":
                     var method = typeof(RemoteAdapterPUN).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
                         .First(m => m.Name == w[3] && m.IsDefined(typeof(PunRPC)) && m.GetParameters().Length == w.Length - 4);
-                    ok = PhotonPeers.Rpc(w[2], w[3], Convert(method.GetParameters(), w.Skip(4).ToArray()));
+                    var args = w.Skip(4).Select(a => string.Join(",", a.Split(',').Select(x => x == "me" ? GameGlobal.LocalPlayer.SessionID : x))).ToArray();
+                    ok = PhotonPeers.Rpc(w[2], w[3], Convert(method.GetParameters(), args));
                     break;
                 case "leave": ok = PhotonPeers.Leave(w[2]); break;
                 default: return "unknown peer command: " + w[1];
@@ -207,7 +208,7 @@ namespace Example
         static string Net(string[] w)
         {
             if (w[1] == "drop") PhotonPeers.Drop((DisconnectCause)Enum.Parse(typeof(DisconnectCause), w[2], true));
-            else if (w[1] == "rejoin") PhotonPeers.RejoinAllowed = w[2] == "on";
+            else if (w[1] == "rejoin") PhotonPeers.Reachable = w[2] == "on";
             else return "unknown net command: " + w[1];
             return "";
         }

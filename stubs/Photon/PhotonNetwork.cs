@@ -26,7 +26,7 @@ namespace Photon.Pun
         static readonly Queue<Action> messages = new Queue<Action>();
         static readonly List<object> targets = new List<object>();
         static GameObject handler;
-        internal static bool RejoinAllowed = true;
+        internal static bool Reachable = true;
         static Room lastRoom;
 
         public static ServerSettings PhotonServerSettings { get; private set; } = new ServerSettings();
@@ -44,7 +44,7 @@ namespace Photon.Pun
             LocalPlayer = new Player();
             CurrentRoom = lastRoom = null;
             IsConnected = false;
-            IsMessageQueueRunning = RejoinAllowed = true;
+            IsMessageQueueRunning = Reachable = true;
         }
 
         /// <summary>Queues a callback for every callback target and PhotonView, run on a later frame.</summary>
@@ -80,6 +80,7 @@ namespace Photon.Pun
         {
             if (IsConnected) return false;
             Debug.Log("PUN connecting to " + PhotonServerSettings.AppSettings.Server + ", version " + GameVersion);
+            if (!Reachable) return true;
             Post(() =>
             {
                 IsConnected = true;
@@ -92,45 +93,55 @@ namespace Photon.Pun
         public static void Disconnect()
         {
             if (!IsConnected) return;
-            if (CurrentRoom != null) CurrentRoom.Remove(LocalPlayer);
-            CurrentRoom = null;
+            if (CurrentRoom != null) LeaveCloudRoom();
+            lastRoom = null;
             Lose(DisconnectCause.DisconnectByClientLogic);
         }
 
         internal static void Lose(DisconnectCause cause)
         {
             IsConnected = false;
-            if (CurrentRoom != null) lastRoom = CurrentRoom;
-            CurrentRoom = null;
+            if (CurrentRoom != null)
+            {
+                lastRoom = CurrentRoom;
+                LeaveCloudRoom();
+            }
             Send(t => (t as IConnectionCallbacks)?.OnDisconnected(cause));
         }
 
         public static bool Reconnect() { return !IsConnected && ConnectUsingSettings(); }
 
+        /// <summary>Back to the game server and into the room left, while the cloud can be reached.</summary>
         public static bool ReconnectAndRejoin()
         {
-            if (IsConnected || !RejoinAllowed || lastRoom == null || !CloudRooms.Contains(lastRoom)) return false;
+            if (IsConnected || !Reachable || lastRoom == null) return false;
             IsConnected = true;
+            Post(() => { foreach (var t in targets.OfType<IConnectionCallbacks>().ToList()) t.OnConnected(); });
             Rejoin();
             return true;
         }
 
         public static bool RejoinRoom(string roomName)
         {
-            if (!IsConnected || !RejoinAllowed || lastRoom == null || lastRoom.Name != roomName) return false;
+            if (!IsConnected || CurrentRoom != null || lastRoom == null || lastRoom.Name != roomName) return false;
             Rejoin();
             return true;
         }
 
+        /// <summary>The room takes the player back while it exists; a room gone refuses the rejoin.</summary>
         static void Rejoin()
         {
-            LocalPlayer.HasRejoined = true;
             var room = lastRoom;
             Post(() =>
             {
+                if (!CloudRooms.Contains(room))
+                {
+                    foreach (var t in targets.OfType<IMatchmakingCallbacks>().ToList()) t.OnJoinRoomFailed(32758, "Game does not exist");
+                    return;
+                }
+                LocalPlayer.HasRejoined = true;
                 room.Add(LocalPlayer);
                 CurrentRoom = room;
-                foreach (var t in targets.OfType<IConnectionCallbacks>().ToList()) t.OnConnected();
                 foreach (var t in targets.OfType<IMatchmakingCallbacks>().ToList()) t.OnJoinedRoom();
             });
         }
@@ -193,12 +204,17 @@ namespace Photon.Pun
         public static bool LeaveRoom(bool becomeInactive = true)
         {
             if (CurrentRoom == null) return false;
-            var room = CurrentRoom;
-            room.Remove(LocalPlayer);
-            if (room.PlayerCount == 0) CloudRooms.Remove(room);
-            CurrentRoom = lastRoom = null;
+            LeaveCloudRoom();
+            lastRoom = null;
             Send(t => (t as IMatchmakingCallbacks)?.OnLeftRoom());
             return true;
+        }
+
+        static void LeaveCloudRoom()
+        {
+            CurrentRoom.Remove(LocalPlayer);
+            if (CurrentRoom.PlayerCount == 0) CloudRooms.Remove(CurrentRoom);
+            CurrentRoom = null;
         }
 
         internal static void RunRpc(string methodName, object[] parameters)

@@ -68,7 +68,7 @@ namespace Photon.Pun
     /// <summary>
     /// For the host: the other players of the cloud, simulated in this process. A peer creates or
     /// joins a room, sets its properties, sends RPCs into the room and leaves; the host can also
-    /// drop this client's connection and say whether a rejoin succeeds.
+    /// drop this client's connection and say whether it can reach the cloud again.
     /// </summary>
     public static class PhotonPeers
     {
@@ -136,7 +136,7 @@ namespace Photon.Pun
         /// <summary>Drops this client's connection, as a network failure would.</summary>
         public static void Drop(DisconnectCause cause) { if (PhotonNetwork.IsConnected) PhotonNetwork.Lose(cause); }
 
-        /// <summary>Whether the cloud lets this client rejoin its room.</summary>
-        public static bool RejoinAllowed { get { return PhotonNetwork.RejoinAllowed; } set { PhotonNetwork.RejoinAllowed = value; } }
+        /// <summary>Whether this client can reach the cloud again: a connect or rejoin while not is never answered or refused.</summary>
+        public static bool Reachable { get { return PhotonNetwork.Reachable; } set { PhotonNetwork.Reachable = value; } }
     }
 }
