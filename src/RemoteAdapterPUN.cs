@@ -685,7 +685,7 @@ public class RemoteAdapterPUN : RemoteAdapter, IConnectionCallbacks, IInRoomCall
         }
 
         //Report to upper layer for network failure
-        if (!IsConnected)
+        if (!PhotonNetwork.IsConnected)
         {
             TriggerOnDisconnect();
         }
