@@ -7,26 +7,26 @@ namespace Tests
     public class LocalGameTests
     {
         /// <summary>From the start to the first turn of a local game, the beginner hints closed.</summary>
-        public static void StartGame(bool small = true, bool simple = true)
+        internal static void StartGame(bool small = true, bool simple = true, bool computers = true)
         {
             Play.Boot();
             Play.Do("call StartupScript.HideAnnouncement", "call StartupScript.PlayWithComputer",
                 "call LocalGameScript.ChooseSmall " + small, "call LocalGameScript.ChooseSimple " + simple, "call LocalGameScript.StartLocalGame", "wait 2");
+            if (!computers) NoComputers();
             Play.Do("press /Canvas/GreenHand/Panel/Close", "wait 11");
         }
 
         /// <summary>A started game with the computer players taken away, so that the test plays every turn.</summary>
-        static Match Rigged(bool small = true)
+        static Match Rigged()
         {
-            StartGame(small);
-            return NoComputers(new Match(Object.FindObjectOfType<RemoteAdapterLocal>()));
+            StartGame(computers: false);
+            return new Match(Object.FindObjectOfType<RemoteAdapterLocal>());
         }
 
-        static Match NoComputers(Match m)
+        static void NoComputers()
         {
             foreach (var ai in EngineHost.LiveObjects().Select(go => go.GetComponent<AIController>()).Where(c => c != null).ToList())
                 Object.Destroy(ai.gameObject);
-            return m;
         }
 
         static GridLogic Cell(int row, int col) { return GameObject.Find("GridContainer").transform.GetChild(row).GetChild(col).GetComponent<GridLogic>(); }
@@ -191,8 +191,10 @@ namespace Tests
             Assert.True(Play.Active("/StartupPage/Title"));
             Assert.Null(UnityEngine.SceneManagement.SceneManager.GetSceneByName("MainGame"));
             Assert.Null(GameObject.Find("RemoteAdapter"));
-            Play.Do("call StartupScript.PlayWithComputer", "call LocalGameScript.StartLocalGame", "wait 14");
-            m = NoComputers(new Match(Object.FindObjectOfType<RemoteAdapterLocal>()));
+            Play.Do("call StartupScript.PlayWithComputer", "call LocalGameScript.StartLocalGame", "wait 2");
+            NoComputers();
+            Play.Do("wait 12");
+            m = new Match(Object.FindObjectOfType<RemoteAdapterLocal>());
             Finish(m, 2, 2, true);
             Assert.Equal(150, ((RectTransform)GameObject.Find("/Canvas/WinOrLose/TextImage").transform).anchoredPosition.y);
         }

@@ -229,7 +229,7 @@ namespace Tests
             Assert.Contains("[PUN] RPC OnSetOrderRPC", Play.Log);
             int bob = System.Array.IndexOf(m.Order, "p2");
             m.Place(0, 0, 3, bob, false);
-            if (m.Act == bob) Play.Do("wait 31");
+            m.TurnOf(1 - bob);
             Play.Do($"peer rpc p2 RevealRPC {bob} 0 0", $"peer rpc p2 UseToolRPC {bob} 1 0 1", "wait 0.2");
             Assert.False(m.Revealed[0]);
             Assert.DoesNotContain(m.Events, e => e.StartsWith("scope"));
@@ -241,8 +241,7 @@ namespace Tests
             Assert.Contains("[PUN] RPC OnRevealCharacterRPC(0, 0, 3, " + bob + ")", Play.Log);
             Assert.Equal(3, Play.Field<GameRoundData>(Object.FindObjectOfType<GameLogic>(), "<GameData>k__BackingField").GetAllGrids()[0].soldier.SoldierType);
             m.Place(0, 1, 1, 1 - bob);
-            Play.Do("wait 31", "wait 31");
-            Assert.Equal(bob, m.Act);
+            m.TurnOf(bob);
             Play.Do($"peer rpc p2 MoveCharacterRPC {bob} 0 0 0 1", "wait 0.2");
             Assert.Contains("move 0 0 0 1", m.Events);
         }
