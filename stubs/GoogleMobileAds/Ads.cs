@@ -38,21 +38,15 @@ namespace GoogleMobileAds.Api
 
     public abstract class Ad
     {
-        public string AdUnitId { get; }
         bool loaded;
 
-        public event EventHandler<EventArgs> OnAdLoaded;
         public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
         public event EventHandler<EventArgs> OnAdClosed;
         public event EventHandler<AdErrorEventArgs> OnAdFailedToShow;
 
-        protected Ad(string adUnitId) { AdUnitId = adUnitId; }
+        protected Ad(string adUnitId) { }
 
-        public void LoadAd(AdRequest request)
-        {
-            loaded = true;
-            OnAdLoaded?.Invoke(this, EventArgs.Empty);
-        }
+        public void LoadAd(AdRequest request) { loaded = true; }
 
         public bool IsLoaded() { return loaded; }
 

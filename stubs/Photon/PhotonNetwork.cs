@@ -189,12 +189,10 @@ namespace Photon.Pun
             return true;
         }
 
-        public static bool JoinRandomOrCreateRoom(ExitGames.Client.Photon.Hashtable expectedCustomRoomProperties = null, byte expectedMaxPlayers = 0,
-            MatchmakingMode matchingType = MatchmakingMode.FillRoom, TypedLobby typedLobby = null, string sqlLobbyFilter = null,
-            string roomName = null, RoomOptions roomOptions = null, string[] expectedUsers = null)
+        public static bool JoinRandomOrCreateRoom(ExitGames.Client.Photon.Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers,
+            MatchmakingMode matchingType, TypedLobby typedLobby, string sqlLobbyFilter, string roomName, RoomOptions roomOptions)
         {
             if (!IsConnected || CurrentRoom != null) return false;
-            roomOptions = roomOptions ?? new RoomOptions();
             var room = CloudRooms.FirstOrDefault(r => r.IsOpen && r.IsVisible && r.MaxPlayers == roomOptions.MaxPlayers && r.PlayerCount < r.MaxPlayers);
             if (room != null) Enter(room, false);
             else Enter(NewRoom(roomName ?? Guid.NewGuid().ToString("N"), roomOptions), true);

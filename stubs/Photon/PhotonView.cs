@@ -12,9 +12,9 @@ namespace Photon.Pun
     [AttributeUsage(AttributeTargets.Method)]
     public class PunRPC : Attribute { }
 
-    public enum RpcTarget { All, Others, MasterClient, AllBuffered, OthersBuffered, AllViaServer, AllBufferedViaServer }
+    public enum RpcTarget { Others, AllViaServer }
 
-    public enum ViewSynchronization { Off, ReliableDeltaCompressed, Unreliable, UnreliableOnChange }
+    public enum ViewSynchronization { Off, UnreliableOnChange }
 
     public class PhotonView : MonoBehaviour
     {
@@ -45,7 +45,7 @@ namespace Photon.Pun
         {
             Debug.Log(string.Format("[PUN] RPC {0}({1}) to others of room {2}", methodName,
                 string.Join(", ", parameters.Select(p => p is Array a ? "[" + string.Join(",", a.Cast<object>()) + "]" : p)), PhotonNetwork.CurrentRoom?.Name));
-            if (target == RpcTarget.All || target == RpcTarget.AllViaServer || target == RpcTarget.AllBuffered || target == RpcTarget.AllBufferedViaServer)
+            if (target == RpcTarget.AllViaServer)
                 PhotonNetwork.Post(() => Run(methodName, parameters));
         }
 

@@ -21,11 +21,10 @@ namespace Photon.Realtime
 {
     public enum DisconnectCause
     {
-        None, ExceptionOnConnect, Exception, ServerTimeout, ClientTimeout, DisconnectByServerLogic,
-        DisconnectByServerReasonUnknown, DisconnectByClientLogic, MaxCcuReached
+        None, Exception, ServerTimeout, ClientTimeout, DisconnectByServerLogic, DisconnectByServerReasonUnknown, DisconnectByClientLogic
     }
 
-    public enum MatchmakingMode : byte { FillRoom, SerialMatching, RandomMatching }
+    public enum MatchmakingMode : byte { FillRoom, RandomMatching }
 
     public class TypedLobby { }
 

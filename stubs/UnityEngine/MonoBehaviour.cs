@@ -36,8 +36,6 @@ namespace UnityEngine
                 if (co.owner == (object)this && co.methodName == methodName) co.done = true;
         }
 
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-
         public void StopAllCoroutines()
         {
             foreach (var co in EngineHost.Coroutines)
@@ -82,7 +80,6 @@ namespace UnityEngine
                 case WaitForSeconds _: return Time.time >= resumeAt;
                 case WaitUntil w: return w.predicate();
                 case AsyncOperation op: return op.isDone;
-                case Coroutine co: return co.done;
                 default: return true;
             }
         }

@@ -32,7 +32,6 @@ namespace UnityEngine.Networking
         readonly string url;
         public int timeout;
         public Result result { get; private set; }
-        public string error { get; private set; }
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
         UnityWebRequest(string url) { this.url = url; }
@@ -52,12 +51,10 @@ namespace UnityEngine.Networking
                 using var response = await client.GetAsync(url);
                 downloadHandler.text = await response.Content.ReadAsStringAsync();
                 result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
-                if (!response.IsSuccessStatusCode) error = "HTTP/1.1 " + (int)response.StatusCode;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 result = Result.ConnectionError;
-                error = e.Message;
             }
         }
     }

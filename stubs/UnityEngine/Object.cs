@@ -41,8 +41,6 @@ namespace UnityEngine
             EngineHost.DestroyQueue.Add(obj);
         }
 
-        public static void Destroy(Object obj, float t) { Destroy(obj); }
-
         public static void DontDestroyOnLoad(Object target)
         {
             var go = target as GameObject ?? (target as Component)?.gameObject;
@@ -123,8 +121,6 @@ namespace UnityEngine
         [NonSerialized] internal bool activeSelfField = true;
         [NonSerialized] internal Scene sceneField;
         [NonSerialized] private Transform transformField;
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name) : this(name, EngineHost.TargetScene, false) { }
 
@@ -225,7 +221,6 @@ namespace UnityEngine
         public override string name { get { return gameObjectField.name; } set { gameObjectField.name = value; } }
 
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type t) { return gameObject.GetComponent(t); }
         public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
     }

@@ -14,8 +14,6 @@ namespace UnityEngine.SceneManagement
         public bool isLoaded { get; internal set; }
 
         internal Scene(string name) { this.name = name; }
-
-        public GameObject[] GetRootGameObjects() { return roots.ToArray(); }
     }
 
     public static class SceneManager
@@ -65,8 +63,6 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
 
         public static Scene GetSceneByName(string name) { return EngineHost.Scenes.LastOrDefault(s => s.name == name && s.isLoaded); }
-
-        public static Scene GetActiveScene() { return EngineHost.ActiveScene; }
 
         public static bool SetActiveScene(Scene scene)
         {
