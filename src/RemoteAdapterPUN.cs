@@ -54,7 +54,7 @@ public class RemoteAdapterPUN : RemoteAdapter, IConnectionCallbacks, IInRoomCall
         }
 
         PhotonNetwork.LocalPlayer.NickName = LocalPlayer.PlayerName;
-        PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable() { { SyncNames[(int)SyncName.AvatarID], LocalPlayer.AvatarID } });
+        PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable() { { SyncNames[(int)SyncName.AvatarID], LocalPlayer.AvatarID }, { "ToolType", LocalPlayer.ToolType }, { "ToolCount", LocalPlayer.ToolCount } });
 
         Debug.Log("random room id = " + roomid);
 
@@ -69,7 +69,7 @@ public class RemoteAdapterPUN : RemoteAdapter, IConnectionCallbacks, IInRoomCall
         Debug.Log("On JoinRoom");
 
         PhotonNetwork.LocalPlayer.NickName = LocalPlayer.PlayerName;
-        PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable() { { SyncNames[(int)SyncName.AvatarID], LocalPlayer.AvatarID } });
+        PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable() { { SyncNames[(int)SyncName.AvatarID], LocalPlayer.AvatarID }, { "ToolType", LocalPlayer.ToolType }, { "ToolCount", LocalPlayer.ToolCount } });
 
         PendingRequest.Enqueue(() =>
         {
@@ -80,7 +80,7 @@ public class RemoteAdapterPUN : RemoteAdapter, IConnectionCallbacks, IInRoomCall
     public override void JoinRandomRoom(int roomsize)
     {
         PhotonNetwork.LocalPlayer.NickName = LocalPlayer.PlayerName;
-        PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable() { { SyncNames[(int)SyncName.AvatarID], LocalPlayer.AvatarID } });
+        PhotonNetwork.LocalPlayer.SetCustomProperties(new Hashtable() { { SyncNames[(int)SyncName.AvatarID], LocalPlayer.AvatarID }, { "ToolType", LocalPlayer.ToolType }, { "ToolCount", LocalPlayer.ToolCount } });
 
         PendingRequest.Enqueue(() =>
         {
@@ -462,6 +462,8 @@ public class RemoteAdapterPUN : RemoteAdapter, IConnectionCallbacks, IInRoomCall
             var p = new PlayerData()
             {
                 AvatarID = (int)properties[SyncNames[(int)SyncName.AvatarID]],
+                ToolType = (int[])properties["ToolType"],
+                ToolCount = (int[])properties["ToolCount"],
                 PlayerName = newPlayer.NickName,
                 SessionID = sid
             };
@@ -585,6 +587,8 @@ public class RemoteAdapterPUN : RemoteAdapter, IConnectionCallbacks, IInRoomCall
                 var pdata = new PlayerData()
                 {
                     AvatarID = (int)table[SyncNames[(int)SyncName.AvatarID]],
+                    ToolType = (int[])table["ToolType"],
+                    ToolCount = (int[])table["ToolCount"],
                     PlayerName = p.Value.NickName,
                     SessionID = sid
                 };

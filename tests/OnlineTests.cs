@@ -236,7 +236,8 @@ namespace Tests
             Play.Do("wait 31");
             Assert.Equal(bob, m.Act);
             Assert.Contains("[PUN] RPC OnActivePlayerRPC(p2)", Play.Log);
-            Play.Do($"peer rpc p2 RevealRPC {bob} 0 0", "wait 0.2");
+            Play.Do($"peer rpc p2 UseToolRPC {bob} 1 2 2", $"peer rpc p2 RevealRPC {bob} 0 0", "wait 0.2");
+            Assert.Contains(m.Events, e => e.StartsWith("scope 2 2 1 "));
             Assert.Contains($"reveal 0 0 3 {bob}", m.Events);
             Assert.Contains("[PUN] RPC OnRevealCharacterRPC(0, 0, 3, " + bob + ")", Play.Log);
             Assert.Equal(3, Play.Field<GameRoundData>(Object.FindObjectOfType<GameLogic>(), "<GameData>k__BackingField").GetAllGrids()[0].soldier.SoldierType);

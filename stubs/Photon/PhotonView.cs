@@ -85,6 +85,8 @@ namespace Photon.Pun
             var p = new Player { NickName = name };
             p.CustomProperties["SessionID"] = sid;
             p.CustomProperties["AvatarID"] = avatar;
+            p.CustomProperties["ToolType"] = new[] { 0, 1 };
+            p.CustomProperties["ToolCount"] = new[] { 1, 2 };
             peers[sid] = p;
             return p;
         }
