@@ -51,9 +51,7 @@ namespace Tests
         [Fact]
         public void UserLogicReadsTheStoredUserId()
         {
-            Play.ResetGame();
-            EngineHost.SceneBuilders["Parts"] = () => { };
-            EngineHost.LoadFirstScene("Parts");
+            Play.EmptyScene();
             var id = GameGlobal.LocalPlayer.SessionID;
             Assert.Equal(id, new GameObject("User").AddComponent<UserLogic>().UserID);
         }

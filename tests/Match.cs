@@ -16,9 +16,7 @@ namespace Tests
 
         public Match(int players)
         {
-            Play.ResetGame();
-            EngineHost.SceneBuilders["Rules"] = () => { };
-            EngineHost.LoadFirstScene("Rules");
+            Play.EmptyScene();
             var remote = new GameObject("RemoteAdapter").AddComponent<RemoteAdapterLocal>();
             Remote = remote;
             remote.CreateRoom(players);

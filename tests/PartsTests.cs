@@ -9,17 +9,10 @@ namespace Tests
     {
         class Solo : Singleton<Solo> { }
 
-        static void Scene()
-        {
-            Play.ResetGame();
-            EngineHost.SceneBuilders["Parts"] = () => { };
-            EngineHost.LoadFirstScene("Parts");
-        }
-
         [Fact]
         public void SingletonKeepsTheFirstAndDestroysASecond()
         {
-            Scene();
+            Play.EmptyScene();
             var first = new GameObject("A").AddComponent<Solo>();
             var second = new GameObject("B").AddComponent<Solo>();
             EngineHost.Step();
@@ -33,7 +26,7 @@ namespace Tests
         [Fact]
         public void CharacterLogicSpawnsThePrefabOfItsType()
         {
-            Scene();
+            Play.EmptyScene();
             var prefabs = new[] { EngineHost.Prefab(new GameObject("Bing")), EngineHost.Prefab(new GameObject("Pao")) };
             var host = new GameObject("Character");
             host.SetActive(false);

@@ -34,6 +34,14 @@ namespace Tests
             EngineHost.Reset(prefsFile);
         }
 
+        /// <summary>Fresh state with one empty scene loaded, for scripts put together by a test.</summary>
+        public static void EmptyScene()
+        {
+            ResetGame();
+            EngineHost.SceneBuilders["Empty"] = () => { };
+            EngineHost.LoadFirstScene("Empty");
+        }
+
         /// <summary>Starts the game as the example does, and waits for the title.</summary>
         public static void Boot(string prefsFile = null, bool serverUp = true)
         {

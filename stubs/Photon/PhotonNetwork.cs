@@ -58,8 +58,11 @@ namespace Photon.Pun
 
         internal static void Post(Action message)
         {
-            if (!handler) handler = new GameObject("PhotonMono", typeof(PhotonHandler));
-            UnityEngine.Object.DontDestroyOnLoad(handler);
+            if (!handler)
+            {
+                handler = new GameObject("PhotonMono", typeof(PhotonHandler));
+                UnityEngine.Object.DontDestroyOnLoad(handler);
+            }
             messages.Enqueue(message);
         }
 
