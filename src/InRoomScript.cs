@@ -254,18 +254,21 @@ public class InRoomScript : MonoBehaviour
 
     public void OnPlayerLeftRoom(string sessionid)
     {
-        // When someone else leaves, their avatar is hidden and ready is locked and reset until the
-        // room is full again.
+        // When anyone leaves, ready is locked and reset until the room is full again; whoever left
+        // no longer counts as loaded, and when someone else leaves their avatar is hidden.
+        PlayerReady.Clear();
+        var t=Buttons.transform.GetChild(0);
+        t.GetComponent<Button>().interactable = false;
+        var tip = t.GetComponentInChildren<Text>(true);
+        tip.text = "准备";
         if(sessionid != GameGlobal.LocalPlayer.SessionID)
         {
             RemoteAvatarMapping[sessionid].gameObject.SetActive(false);
-            var t=Buttons.transform.GetChild(0);
-            t.GetComponent<Button>().interactable = false;
-            var tip = t.GetComponentInChildren<Text>();
-            tip.text = "准备";
+            LoadedPlayerMap.Remove(sessionid);
         }
         else
         {
+            LoadedPlayerMap.Clear();
             GlobalTipScript.Instance().ShowTip("已退出房间。");
             OnRoomClose?.Invoke(false);
         }

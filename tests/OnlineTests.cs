@@ -210,6 +210,22 @@ namespace Tests
         }
 
         [Fact]
+        public void AMatchStartsOnlyWhenEveryoneNowInTheRoomHasConfirmedInIt()
+        {
+            Lobby();
+            string room = Page + "/InRoomUI/";
+            Play.Do("call OnLineModeScript.ClickCreateRoom", "wait 1", "peer join p2 Bob 3", "wait 0.2", "call InRoomScript.OnClickReady", "call InRoomScript.OnClickLeave", "wait 0.5", "call OnLineModeScript.ClickCreateRoom", "wait 1");
+            Assert.Equal("准备", Play.Text(room + "Buttons/Ready/Text"));
+            Assert.Equal(Color.white, Colour(room + "Players/Player0/Status"));
+            Play.Do("peer join p3 Cid 2", "peer set p3 ReadyStatus true", "wait 0.2");
+            Assert.DoesNotContain("Remote LoadMainGame", Play.Log);
+            Play.Do("peer leave p3", "peer join p4 Dan 1", "peer set p4 ReadyStatus true", "wait 0.2");
+            Assert.DoesNotContain("Remote LoadMainGame", Play.Log);
+            Play.Do("call InRoomScript.OnClickReady", "wait 0.2");
+            Assert.Contains("Remote LoadMainGame", Play.Log);
+        }
+
+        [Fact]
         public void EverySeatConfirmedLoadsTheMatchAndHandsOverTheAdapter()
         {
             Lobby();
