@@ -65,5 +65,6 @@ public class EnterRoomScript : MonoBehaviour
     {
         // Null tells listeners the player backed out without a room number.
         OnJoinRoom?.Invoke(null);
+        gameObject.SetActive(false);
     }
 }

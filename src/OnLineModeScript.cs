@@ -130,6 +130,7 @@ public class OnLineModeScript : MonoBehaviour
             {
                 GlobalTipScript.Instance().ShowTip("操作正在进行中，请稍后", 5);
                 Debug.Log("Connect coroutine is in progress.");
+                BasePanelUI.SetActive(true);
                 return;
             }
             RoomFunctionEnble = false;

@@ -93,6 +93,7 @@ public class RemoteAdapterPUN : RemoteAdapter, IConnectionCallbacks, IInRoomCall
         if (PhotonNetwork.CurrentRoom != null)
             PhotonNetwork.LeaveRoom(false);
 
+        PendingRequest.Clear();
         LocalRoom = null;
     }
 

@@ -154,6 +154,7 @@ namespace Tests
             Assert.Equal("错误的房间编号！", Tip);
             Play.Do("call EnterRoomScript.Close");
             Assert.True(Play.Active(Page + "/BasePanel"));
+            Assert.False(Play.Active(Page + "/EnterRoomUI"));
             Play.Do("peer create 222222 1 a Al", "call OnLineModeScript.ClickJoinRoom");
             foreach (var number in new[] { "111111", "222222" })
             {
@@ -166,19 +167,19 @@ namespace Tests
         }
 
         [Fact]
-        public void ARoomOperationWithNoAnswerTimesOutAndASecondOneWaits()
+        public void ARoomOperationWithNoAnswerTimesOutAndIsGivenUpAndASecondOneWaits()
         {
             Lobby();
-            Play.Do("net rejoin off", "call OnLineModeScript.ClickJoinRoom");
-            Keypad("123456");
-            Play.Do("call EnterRoomScript.OnJoin", "call OnLineModeScript.ClickJoinRoom");
+            Play.Do("net rejoin off", "call OnLineModeScript.ClickCreateRoom", "call OnLineModeScript.ClickJoinRoom");
             Keypad("123456");
             Play.Do("call EnterRoomScript.OnJoin");
             Assert.Equal("操作正在进行中，请稍后", Tip);
+            Assert.True(Play.Active(Page + "/BasePanel"));
+            Assert.False(Play.Active(Page + "/EnterRoomUI"));
             Play.Do("wait 31");
             Assert.Equal("操作超时，请重试", Tip);
-            Play.Do("net rejoin on", "call OnLineModeScript.ClickCreateRoom");
-            Assert.Equal("处理中，请稍后", Tip);
+            Play.Do("net rejoin on", "peer create 333333 2 b Bea", "call OnLineModeScript.ClickRandomMatch", "wait 1");
+            Assert.Equal("333333", PhotonNetwork.CurrentRoom.Name);
         }
 
         [Fact]
