@@ -310,12 +310,21 @@ namespace Tests
         [Fact]
         public void AConnectionNotBackIn30SecondsAsksToRetryOrLeave()
         {
+            const string dialog = "/Canvas/FullScreenHint(Clone)";
             GuestGame();
             Play.Do("net rejoin off", "net drop ServerTimeout", "wait 31");
-            Assert.Equal("网络中断，是否重试连接？", Play.Text("/Canvas/FullScreenHint(Clone)/Text"));
+            Assert.Equal("网络中断，是否重试连接？", Play.Text(dialog + "/Text"));
+            Play.Do("call FullScreenDialogScript.ClickButton true", "wait 30");
+            Assert.False(Play.Active(dialog));
+            Play.Do("wait 6");
+            Assert.Equal("网络中断，是否重试连接？", Play.Text(dialog + "/Text"));
             Play.Do("net rejoin on", "call FullScreenDialogScript.ClickButton true", "wait 0.5");
             Assert.Equal("654321", PhotonNetwork.CurrentRoom.Name);
-            Play.Do("net rejoin off", "net drop ServerTimeout", "wait 31", "call FullScreenDialogScript.ClickButton false", "wait 1");
+            Play.Do("peer rpc p1 OnCountTimeRPC 20 0 3", "wait 0.2");
+            Assert.Contains("[PUN] RPC RetrieveHistoryRPC(0)", Play.Log);
+            Play.Do("net rejoin off", "net drop ServerTimeout", "wait 3");
+            Assert.False(Play.Active(dialog));
+            Play.Do("wait 28", "call FullScreenDialogScript.ClickButton false", "wait 1");
             Assert.True(Play.Active("/StartupPage/Title"));
         }
 

@@ -27,6 +27,7 @@ namespace Photon.Pun
         static readonly List<object> targets = new List<object>();
         static GameObject handler;
         internal static bool Reachable = true;
+        static bool attempting;
         static Room lastRoom;
 
         public static ServerSettings PhotonServerSettings { get; private set; } = new ServerSettings();
@@ -43,7 +44,7 @@ namespace Photon.Pun
             PhotonServerSettings = new ServerSettings();
             LocalPlayer = new Player();
             CurrentRoom = lastRoom = null;
-            IsConnected = false;
+            IsConnected = attempting = false;
             IsMessageQueueRunning = Reachable = true;
         }
 
@@ -81,9 +82,9 @@ namespace Photon.Pun
 
         public static bool ConnectUsingSettings()
         {
-            if (IsConnected) return false;
+            if (IsConnected || attempting) return false;
             Debug.Log("PUN connecting to " + PhotonServerSettings.AppSettings.Server + ", version " + GameVersion);
-            if (!Reachable) return true;
+            if (!Reachable) return TimeOut();
             Post(() =>
             {
                 IsConnected = true;
@@ -101,9 +102,26 @@ namespace Photon.Pun
             Lose(DisconnectCause.DisconnectByClientLogic);
         }
 
+        /// <summary>An attempt to connect while the cloud cannot be reached: it times out a few seconds on.</summary>
+        static bool TimeOut()
+        {
+            attempting = true;
+            float end = Time.time + 4f;
+            Action wait = null;
+            wait = () =>
+            {
+                if (Time.time < end) { messages.Enqueue(wait); return; }
+                attempting = false;
+                foreach (var t in targets.OfType<IConnectionCallbacks>().ToList()) t.OnDisconnected(DisconnectCause.ClientTimeout);
+            };
+            Post(wait);
+            return true;
+        }
+
+        /// <summary>The connection is gone: this client is in no room and has rejoined none.</summary>
         internal static void Lose(DisconnectCause cause)
         {
-            IsConnected = false;
+            IsConnected = LocalPlayer.HasRejoined = false;
             if (CurrentRoom != null)
             {
                 lastRoom = CurrentRoom;
@@ -114,10 +132,11 @@ namespace Photon.Pun
 
         public static bool Reconnect() { return !IsConnected && ConnectUsingSettings(); }
 
-        /// <summary>Back to the game server and into the room left, while the cloud can be reached.</summary>
+        /// <summary>Back to the game server and into the room left; while the cloud cannot be reached, the attempt times out.</summary>
         public static bool ReconnectAndRejoin()
         {
-            if (IsConnected || !Reachable || lastRoom == null) return false;
+            if (IsConnected || attempting || lastRoom == null) return false;
+            if (!Reachable) return TimeOut();
             IsConnected = true;
             Post(() => { foreach (var t in targets.OfType<IConnectionCallbacks>().ToList()) t.OnConnected(); });
             Rejoin();

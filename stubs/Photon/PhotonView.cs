@@ -138,7 +138,7 @@ namespace Photon.Pun
         /// <summary>Drops this client's connection, as a network failure would.</summary>
         public static void Drop(DisconnectCause cause) { if (PhotonNetwork.IsConnected) PhotonNetwork.Lose(cause); }
 
-        /// <summary>Whether this client can reach the cloud again: a connect or rejoin while not is never answered or refused.</summary>
+        /// <summary>Whether this client can reach the cloud again: a connect or rejoin while not times out.</summary>
         public static bool Reachable { get { return PhotonNetwork.Reachable; } set { PhotonNetwork.Reachable = value; } }
     }
 }
