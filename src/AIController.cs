@@ -148,6 +148,8 @@ public class AIController : MonoBehaviour
         // CompareTo sorts in ascending score order, so the last entry is the best action. Ties
         // keep no stable order.
         ActionList.Sort();
+        if (ActionList.Count == 0)
+            return;
         AIAction aCT = ActionList[ActionList.Count - 1];
         if (aCT.GetActionType() == AIAction.Type.Move)
         {
@@ -170,11 +172,12 @@ public class AIController : MonoBehaviour
     void PrepareSearchQuad(int row, int col,int ignoreIdx, int radius = 2)
     {
         Grid[] grids = GameData.GetAllGrids();
-        // The clamp limit is the row count, which is the total square count divided by ColCount.
+        // The clamp limit is the row count, which is the total square count divided by ColCount;
+        // the end bounds are exclusive.
         int rowstart = Mathf.Clamp(row - radius, 0, grids.Length/GameGlobal.ColCount);
-        int rowend = Mathf.Clamp(row + radius, 0, grids.Length / GameGlobal.ColCount);
+        int rowend = Mathf.Clamp(row + radius + 1, 0, grids.Length / GameGlobal.ColCount);
         int colstart = Mathf.Clamp(col - radius, 0,GameGlobal.ColCount);
-        int colend = Mathf.Clamp(col + radius, 0, GameGlobal.ColCount);
+        int colend = Mathf.Clamp(col + radius + 1, 0, GameGlobal.ColCount);
         int drop = row * GameGlobal.ColCount + col;
         SharedGridList.Clear();
         for (int i = rowstart;i< rowend;++i)

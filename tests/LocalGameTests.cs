@@ -168,6 +168,23 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void AComputerPlayerWithNoLegalActionPassesAndScoresEveryNeighbourOfAReveal()
+        {
+            StartGame();
+            var m = new Match(Object.FindObjectOfType<RemoteAdapterLocal>());
+            var ai = Object.FindObjectOfType<AIController>();
+            var grids = Play.Field<GameRoundData>(ai, "GameData").GetAllGrids();
+            foreach (var g in grids) g.soldier = null;
+            Play.Do("wait 65");
+            Assert.DoesNotContain(m.Events, e => e.StartsWith("reveal") || e.StartsWith("move"));
+            foreach (var g in grids) g.soldier = new Soldier { Exposed = true, Belong = ai.PlayerOrder, SoldierType = 0 };
+            grids[9].soldier.Exposed = grids[13].soldier.Exposed = false;
+            foreach (int i in new[] { 0, 1, 8, 14, 20, 21, 22, 6 }) grids[i].soldier.Belong = 1 - ai.PlayerOrder;
+            Play.Do("wait 65");
+            Assert.StartsWith("reveal 1 1 ", m.Events.First(e => e.StartsWith("reveal") || e.StartsWith("move")));
+        }
+
         static void Finish(Match m, int myRank, int theirRank, bool iLose)
         {
             int me = m.LocalSlot, ai = 1 - me;
