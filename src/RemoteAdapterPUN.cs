@@ -551,6 +551,7 @@ public class RemoteAdapterPUN : RemoteAdapter, IConnectionCallbacks, IInRoomCall
 
     public void OnJoinedRoom()
     {
+        IsConnected = true;
         if (GameHasStart)
         {
             GamePaused = false;
@@ -657,12 +658,15 @@ public class RemoteAdapterPUN : RemoteAdapter, IConnectionCallbacks, IInRoomCall
         if (!PhotonNetwork.ReconnectAndRejoin())
         {
             Debug.Log("ReconnectAndRejoin failed, trying Reconnect");
-            if (PhotonNetwork.IsConnectedAndReady && PhotonNetwork.Reconnect() == false)
+            if (!PhotonNetwork.IsConnectedAndReady)
             {
-                Debug.Log("Reconnect failed, trying ConnectUsingSettings");
-                if (!PhotonNetwork.ConnectUsingSettings())
+                if (PhotonNetwork.Reconnect() == false)
                 {
-                    Debug.Log("ConnectUsingSettings failed");
+                    Debug.Log("Reconnect failed, trying ConnectUsingSettings");
+                    if (!PhotonNetwork.ConnectUsingSettings())
+                    {
+                        Debug.Log("ConnectUsingSettings failed");
+                    }
                 }
             }
             else
@@ -690,7 +694,7 @@ public class RemoteAdapterPUN : RemoteAdapter, IConnectionCallbacks, IInRoomCall
         }
 
         //Report to upper layer for network failure
-        if (!PhotonNetwork.IsConnected)
+        if (!IsConnected)
         {
             TriggerOnDisconnect();
         }
