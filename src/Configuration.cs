@@ -67,6 +67,7 @@ public class Configuration : UnityEngine.MonoBehaviour
     private void _interstitial_OnAdClosed(object sender, EventArgs e)
     {
         // 重置
+        InterstitialAD.Destroy();
         RequestInterstitialAd();
     }
 

@@ -301,6 +301,7 @@ public class GameLogic : MonoBehaviour
         m_RemoteAdapter.OnGameFinished -= OnGameFinishedEvent;
         m_RemoteAdapter.OnPlayerLeft -= OnPlayerLeftEvent;
         m_RemoteAdapter.OnPlayerJoin -= OnPlayerJoinEvent;
+        m_RemoteAdapter.OnEnterRoom -= OnPlayerJoinEvent;
         m_RemoteAdapter.OnRoomOperationFailed -= OnRoomOperationFailedEvent;
         m_RemoteAdapter.OnNetworkDisconnect -= OnNetworkDisconnectEvent;
         m_RemoteAdapter.OnRetrieveHistory -= OnRetrieveHistoryEvent;
@@ -635,6 +636,8 @@ public class GameLogic : MonoBehaviour
     {
         InputManager.TapHandler -= OnTap;
         InputManager.DragHandler -= OnDrag;
+        InputManager.DragStartHandler -= OnDragStart;
+        InputManager.DragReleaseHandler -= OnDragRelease;
         GameMenuUI.OnQuit -= OnQuitEvent;
     }
 

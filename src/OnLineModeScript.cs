@@ -392,6 +392,7 @@ public class OnLineModeScript : MonoBehaviour
         // There is no time limit here, so clicks stay ignored until the ad reports ready.
         yield return new WaitUntil(() => Configuration.Config.RewardADReady);
         //播放
+        Configuration.Config.RewardAD.OnUserEarnedReward -= RewardAD_OnUserEarnedReward;
         Configuration.Config.RewardAD.OnUserEarnedReward += RewardAD_OnUserEarnedReward;
         Configuration.Config.ShowRewardAD();
         // Reset right after the show call, so another ad can be requested from then on.

@@ -70,10 +70,10 @@ public class OrderItemScript : MonoBehaviour
 
                     //随机选择（需与之前选择的玩家不重复)
                     int next = UnityEngine.Random.Range(ConfirmIndex, playerDatas.Count);
-                    // On a repeat, the next index is shown instead (wrapping to 0), and LastIndex
-                    // keeps its old value.
+                    // On a repeat, the next index is shown instead (wrapping to ConfirmIndex), and
+                    // LastIndex keeps its old value.
                     if (next == LastIndex)
-                        next = (LastIndex + 1) % playerDatas.Count;
+                        next = LastIndex + 1 < playerDatas.Count ? LastIndex + 1 : ConfirmIndex;
                     else
                         LastIndex = next;
 

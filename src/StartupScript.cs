@@ -81,12 +81,14 @@ public class StartupScript : MonoBehaviour
             if (fetchserver.result != UnityWebRequest.Result.Success)
             {
                 GlobalTipScript.Instance().ShowTip("无法获取服务器配置", 5);
+                fetchserver.Dispose();
                 // On failure Title is never activated, so the menu stays hidden.
                 yield break;
             }
             GlobalTipScript.Instance().HideTip();
 
             var server = fetchserver.downloadHandler.text;
+            fetchserver.Dispose();
             Debug.Log("server:" + server);
 
             var conf = ServerConfItem.FromJson(server);

@@ -64,6 +64,8 @@ namespace GoogleMobileAds.Api
 
         protected virtual void Shown() { }
 
+        public void Destroy() { loaded = false; }
+
     }
 
     public class InterstitialAd : Ad

@@ -25,7 +25,7 @@ namespace UnityEngine.Networking
         }
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
@@ -35,6 +35,8 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
         UnityWebRequest(string url) { this.url = url; }
+
+        public void Dispose() { }
 
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri.Trim()); }
 
