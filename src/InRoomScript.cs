@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using RoomManager = Photon.Pun.PhotonNetwork;
+using Photon.Pun;
 /// <summary>
 /// Waiting-room screen: shows players and ready states, and starts the online game once every seat
 /// has confirmed.
@@ -123,7 +123,7 @@ public class InRoomScript : MonoBehaviour
 
     private void FinishLoadMainGame(AsyncOperation obj)
     {
-        RoomManager.IsMessageQueueRunning = true;
+        PhotonNetwork.IsMessageQueueRunning = true;
         remote.ReportLoading(90);
         Debug.Log("Remote FinishLoadMainGame");
     }
@@ -139,7 +139,7 @@ public class InRoomScript : MonoBehaviour
         GameObject.Find("EventSystem").SetActive(false);
         // Pauses Photon message handling so no network calls arrive while scenes change; it is
         // turned back on after activation.
-        RoomManager.IsMessageQueueRunning = false;
+        PhotonNetwork.IsMessageQueueRunning = false;
         yield return new WaitForSeconds(2.0f);
 
         AsyncOperation loading = SceneManager.LoadSceneAsync("MainGame", LoadSceneMode.Additive);
@@ -153,7 +153,7 @@ public class InRoomScript : MonoBehaviour
         }
 
         loading.allowSceneActivation = true;
-        RoomManager.IsMessageQueueRunning = true;
+        PhotonNetwork.IsMessageQueueRunning = true;
         // Reports 90%, the level other clients use to count this player as loaded.
         remote.ReportLoading(90);
         yield return new WaitUntil(() => { return loading.isDone; });
@@ -163,12 +163,12 @@ public class InRoomScript : MonoBehaviour
             if (LoadedPlayerMap.Count == remote.GetCurrentRoom().Capacity)
             {
                 yield return new WaitForSeconds(2.0f);
-                RoomManager.IsMessageQueueRunning = false;
+                PhotonNetwork.IsMessageQueueRunning = false;
                 loading = SceneManager.UnloadSceneAsync(SceneManager.GetSceneByName("Startup"));
                 // Resumes messages only after Startup is unloaded, then gives GameLogic the
                 // adapter and reports 100%.
                 loading.completed += (e) => {
-                    RoomManager.IsMessageQueueRunning = true;
+                    PhotonNetwork.IsMessageQueueRunning = true;
                     GameObject.Find("GameLogic").GetComponent<GameLogic>().RemoteAdapterInstance = remote;
                     remote.ReportLoading(100);
                 };
