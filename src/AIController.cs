@@ -235,11 +235,11 @@ public class AIController : MonoBehaviour
                 // 敌方兵种
                 if (CanKill(grids[ignoreidx].soldier, tmp.soldier))
                 {
-                    evalresult += GameGlobal.Importance[(int)tmp.soldier.SoldierType];
+                    evalresult += GameGlobal.Importance[tmp.soldier.SoldierType];
                 }
                 else
                 {
-                    evalresult -= GameGlobal.Importance[(int)tmp.soldier.SoldierType];
+                    evalresult -= GameGlobal.Importance[tmp.soldier.SoldierType];
                 }
             }
         }
@@ -256,7 +256,7 @@ public class AIController : MonoBehaviour
             int[] dir = GameRoundData.SharedDir[i];
             int row = src.row + dir[0];
             int col = src.col + dir[1];
-            int eval = GameGlobal.Importance[(int)src.soldier.SoldierType];
+            int eval = GameGlobal.Importance[src.soldier.SoldierType];
             int dstidx = row * GameGlobal.ColCount + col;
             if (row < 0 || row >= grids.Length / GameGlobal.ColCount || col < 0 || col >= GameGlobal.ColCount)            
                 continue;
@@ -273,14 +273,14 @@ public class AIController : MonoBehaviour
             {                
                 // 敌方兵种
                 if (dst.soldier.Belong != PlayerOrder && dst.soldier.Belong >= 0 && CanKill(src.soldier, dst.soldier))
-                    eval += GameGlobal.Importance[(int)dst.soldier.SoldierType];
+                    eval += GameGlobal.Importance[dst.soldier.SoldierType];
                 else
                     continue;
             }
             else
             {
                 // 走这里而不是上面是因为，敌方兵种的移动是要优先于空格子的。
-                eval = (eval - GameGlobal.Importance[(int)src.soldier.SoldierType]) + Random.Range(0, 10);
+                eval = (eval - GameGlobal.Importance[src.soldier.SoldierType]) + Random.Range(0, 10);
             }
             ActionList.Add(new MoveAction(grididx, dir[0], dir[1], eval));
         }       

@@ -355,7 +355,7 @@ public class GameLogic : MonoBehaviour
         {
             // This compares references, so every player except the local object gets an AI
             // controller.
-            if ((object)player.Value == (object)LocalPlayer)  continue;
+            if (player.Value == LocalPlayer)  continue;
             var controller = new GameObject(player.Value.SessionID).AddComponent<AIController>();
             controller.SID = player.Value.SessionID;
             controller.remoteAdapter = m_RemoteAdapter;

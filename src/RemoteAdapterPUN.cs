@@ -414,8 +414,8 @@ public class RemoteAdapterPUN : RemoteAdapter, IConnectionCallbacks, IInRoomCall
         }
         else
         {
-            LocalRoom.Capacity = (int)roomsize;
-            LocalRoom.Players = new Dictionary<string, PlayerData>((int)roomsize);
+            LocalRoom.Capacity = roomsize;
+            LocalRoom.Players = new Dictionary<string, PlayerData>(roomsize);
         }
     }
 
