@@ -15,7 +15,7 @@ public class CharacterLogic : MonoBehaviour
         // A type index past the end of the array spawns nothing, and no error is raised.
         if(CharacterType<CharacterPref.Length)
         {
-            var inst = GameObject.Instantiate(CharacterPref[CharacterType], this.transform);
+            GameObject.Instantiate(CharacterPref[CharacterType], this.transform);
         }
     }
 

@@ -805,7 +805,7 @@ public class GameLogic : MonoBehaviour
         float timeleft = SproutIntval;          //单格萌发间隔
         // Two players get 4 rows and larger rooms 8, always with 8 columns: 32 or 64 cells.
         int row = CurrentRoom.Capacity==2?4:8;
-        int col = 8;
+        int col = GameGlobal.ColCount;
         float lineoffset = 0;
         // The container is offset so the staggered grid is centred. Each row shifts left by
         // GridLineOffset.

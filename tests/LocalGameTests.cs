@@ -31,7 +31,7 @@ namespace Tests
 
         static GridLogic Cell(int row, int col) { return GameObject.Find("GridContainer").transform.GetChild(row).GetChild(col).GetComponent<GridLogic>(); }
 
-        static Soldier Piece(int row, int col) { return Object.FindObjectOfType<GameLogic>().GameData.GetAllGrids()[row * 8 + col].soldier; }
+        static Soldier Piece(int row, int col) { return Object.FindObjectOfType<GameLogic>().GameData.GetAllGrids()[row * GameGlobal.ColCount + col].soldier; }
 
         static void Reveal(Match m, int row, int col)
         {

@@ -73,7 +73,7 @@ namespace Tests
         /// <summary>Puts a piece on a cell, by swapping it with a hidden cell of that rank and owner.</summary>
         public void Place(int row, int col, int type, int owner, bool revealed = true)
         {
-            int cell = row * 8 + col;
+            int cell = row * GameGlobal.ColCount + col;
             placed.Add(cell);
             var s = Soldiers;
             var b = Belong;
