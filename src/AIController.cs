@@ -150,19 +150,19 @@ public class AIController : MonoBehaviour
         ActionList.Sort();
         if (ActionList.Count == 0)
             return;
-        AIAction aCT = ActionList[ActionList.Count - 1];
-        if (aCT.GetActionType() == AIAction.Type.Move)
+        AIAction best = ActionList[ActionList.Count - 1];
+        if (best.GetActionType() == AIAction.Type.Move)
         {
-            MoveAction mv = aCT as MoveAction;
-            Grid src = grids[aCT.Index];
+            MoveAction mv = best as MoveAction;
+            Grid src = grids[best.Index];
             // The target square is the source square plus the stored direction. For example, the
             // piece at (1,3) with direction (0,-1) is sent to (1,2).
             remoteAdapter.MoveCharacter(PlayerOrder, src.row,src.col,src.row+mv.DeltaRow,src.col + mv.DeltaCol);
         }
         else
         {
-            RevealAction mv = aCT as RevealAction;        
-            remoteAdapter.Reveal(PlayerOrder, mv.Row,mv.Col);               
+            RevealAction rv = best as RevealAction;        
+            remoteAdapter.Reveal(PlayerOrder, rv.Row,rv.Col);               
         }
     }
 
