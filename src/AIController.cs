@@ -296,19 +296,19 @@ public class AIController : MonoBehaviour
         Grid src = grids[grididx];
         // Simple mode looks at radius 1 and full mode at radius 2.
         PrepareSearchQuad(src.row, src.col,grididx,GameGlobal.IsSimple ? 1 : 2);
-        int sqoreresult = 0;
+        int scoreresult = 0;
         foreach(var i in SharedGridList)
         {
             if(i.soldier == null || !i.soldier.Exposed)
             {
-                sqoreresult += Random.Range(0, 16);
+                scoreresult += Random.Range(0, 16);
                 continue;
             }
             if (i.soldier.Belong == this.PlayerOrder)
-                sqoreresult += 10;
+                scoreresult += 10;
             else
-                sqoreresult += -5;
+                scoreresult += -5;
         }
-        ActionList.Add(new RevealAction(src.row, src.col, sqoreresult));
+        ActionList.Add(new RevealAction(src.row, src.col, scoreresult));
     }    
 }

@@ -556,11 +556,11 @@ public class GameLogic : MonoBehaviour
         // The order is accepted only once, and later order events are ignored.
         if (PlayerOrder != null) return;
         PlayerOrder = sessionid;
-        var socript = PlayerOrderUI.GetComponent<PlayerOrderScript>();
+        var script = PlayerOrderUI.GetComponent<PlayerOrderScript>();
         // Capacity entries are read, so the order array must hold at least Capacity session ids.
         for (int i = 0; i < CurrentRoom.Capacity; i++)
         {
-            socript.AddByOrder(CurrentRoom.Players[sessionid[i]]);
+            script.AddByOrder(CurrentRoom.Players[sessionid[i]]);
             if (sessionid[i] == LocalPlayer.SessionID)
             {
                 LocalPlayerOrder = i;

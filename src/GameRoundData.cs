@@ -97,7 +97,7 @@ public class GameRoundData
     public List<int> UpdateProtectMask()        
     {
         List<int> lstRemoveKeys = new List<int>(ProtectMask.Count);
-        List<int> lstDecresseKeys = new List<int>(ProtectMask.Count);
+        List<int> lstDecreaseKeys = new List<int>(ProtectMask.Count);
         // Keys are collected first because the dictionary can't be changed while it is being
         // enumerated. A mask set with last=N therefore stays for N+1 updates.
         foreach (var i in ProtectMask)
@@ -107,10 +107,10 @@ public class GameRoundData
                 lstRemoveKeys.Add(i.Key);
                 continue;
             }
-            lstDecresseKeys.Add(i.Key);
+            lstDecreaseKeys.Add(i.Key);
         }
 
-        foreach(var i in lstDecresseKeys)
+        foreach(var i in lstDecreaseKeys)
         {
             ProtectMask[i] = ProtectMask[i] - 1;
         }

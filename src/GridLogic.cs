@@ -64,11 +64,11 @@ public class GridLogic : MonoBehaviour
         ProtectMask.SetActive(enable);
     }
 
-    public void AssignCharacter(GameObject charater)
+    public void AssignCharacter(GameObject character)
     {
         // Lifts the character 0.7 units above the cell centre so it sits on the tile.
-        charater.transform.position = transform.position + new Vector3(0f, 0.7f, 0f);
-        Character = charater;
+        character.transform.position = transform.position + new Vector3(0f, 0.7f, 0f);
+        Character = character;
         // Sorting order grows with Row, so a lower row draws over the row above it. The character
         // gets Row*10+1 and the shield Row*10+2, so the shield draws over its own character.
         // Example: row 3 gives 31 and 32.

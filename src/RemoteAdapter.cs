@@ -273,12 +273,12 @@ public abstract class RemoteAdapter : MonoBehaviour
     /// Builds the board in blocks of 16 per player, then shuffles the cells, assigns a random turn
     /// order, waits for readiness, announces the order and starts the turn loop.
     /// </summary>
-    private IEnumerator StartGameCo(string roomid, int roomsizze, bool asMaster)
+    private IEnumerator StartGameCo(string roomid, int roomsize, bool asMaster)
     {
         Debug.Log("Start main game as master = " + asMaster);
         //master setup default soliders
         int smalllen = SoliderSmall.Length;
-        int playercount = roomsizze;
+        int playercount = roomsize;
         AllSoldiers = new int[smalllen * playercount];
         AllSoldierBelong = new int[smalllen * playercount];
         PlayerSoldierCount = new int[playercount];
@@ -307,7 +307,7 @@ public abstract class RemoteAdapter : MonoBehaviour
 
         RandomizedArray(AllSoldiers, AllSoldierBelong);
         
-        string[] order = new string[roomsizze];
+        string[] order = new string[roomsize];
         var vs = new int[order.Length];
 
         //choose order
@@ -316,16 +316,16 @@ public abstract class RemoteAdapter : MonoBehaviour
             vs[i] = i;
         }
 
-        for (int i = 0; i < roomsizze; i++)
+        for (int i = 0; i < roomsize; i++)
         {
-            var r = Random.Range(i, roomsizze);
+            var r = Random.Range(i, roomsize);
             var a = vs[i];
             vs[i] = vs[r];
             vs[r] = a;
         }
 
         int j = 0 ;
-        // Gives each player a shuffled slot. The number of players must not exceed roomsizze, or
+        // Gives each player a shuffled slot. The number of players must not exceed roomsize, or
         // vs[j] runs past the end of the array.
         foreach(var item in LocalRoom.Players)
         {
