@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Faults of the first commit (issue 5), each seen by use.</summary>
+    /// <summary>Faults once seen in play: the game end, the tip after a reload and the stored user id.</summary>
     public class FaultTests
     {
         const int Ma = 2;

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The online jobs from the lobby to the match, with the other players driven as peers.</summary>
+    /// <summary>Online play from the lobby to the match, with the other players driven as peers.</summary>
     public class OnlineTests
     {
         const string Page = "/StartupPage/OnLineModeUI";
